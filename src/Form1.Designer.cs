@@ -218,7 +218,7 @@ namespace everdrive
         private System.Windows.Forms.OpenFileDialog openFileDialog1;
         private System.Windows.Forms.RichTextBox richTextBox_messages;
         private System.Windows.Forms.Label label3;
-        private System.IO.Ports.SerialPort serialPort1;
+        public System.IO.Ports.SerialPort serialPort1;
         private System.Windows.Forms.TextBox textBox_speed;
         private System.Windows.Forms.Label label4;
         private System.Windows.Forms.Label label5;

@@ -15,6 +15,7 @@ namespace everdrive
         /// </summary>
         private Thread t;
         private Cmd cmd;
+        private DeviceControl deviceControl;
         private delegate void consoleDlg(String str);
         private delegate void progressDlg(int percent);
         private delegate void setInterfaceStateDlg(bool state);
@@ -39,6 +40,7 @@ namespace everdrive
             // Cmd shares serialPort1, so every openPort/Close here changes the port that Cmd talks
             // through.
             cmd = new Cmd(serialPort1);
+            deviceControl = new DeviceControl(this);
             comboBox_region.SelectedItem = "default";
             
 
@@ -59,13 +61,13 @@ namespace everdrive
             {
                 // On success the port is left open for the worker; program() closes it when it
                 // ends.
-                string devName = connect();
+                string devName = deviceControl.connect();
                 addToConsole("OK: device \"" + devName.Trim() + "\" detecter on " + serialPort1.PortName);
-                addToConsole("firmware edition: " + cmd.getFirmwareEdition());
+                addToConsole("firmware edition: " + deviceControl.cmd.getFirmwareEdition());
                 // Controls stay disabled until program() re-enables them through Invoke.
                 setInterfaceState(false);
                 
-                t = new Thread(new ParameterizedThreadStart(program));
+                t = new Thread(new ParameterizedThreadStart(deviceControl.program));
                 t.Start();
             }
             catch(Exception ex)
@@ -74,15 +76,27 @@ namespace everdrive
             }
         }
 
+        public string SelectedPort { get { return comboBox_port.Text; } }
+        public string SelectedFileName { get { return textBox_rom.Text; } }
+        public string segaRegion() { return comboBox_region.Text; }
+
         /// <summary>
-        /// Touches controls, so it must run on the UI thread.
+        /// Callable from any thread; it re-invokes itself on the UI thread when needed.
         /// </summary>
-        private void setInterfaceState(bool state)
-        {           
-            button_browse.Enabled = state;
-            button_start.Enabled = state;
-            textBox_rom.Enabled = state;
-            comboBox_port.Enabled = state;            
+        public void setInterfaceState(bool state)
+        {
+            if (!app_live) { return; }
+            if (InvokeRequired)
+            {
+                this.Invoke(new setInterfaceStateDlg(setInterfaceState), new object[] { state });
+            }
+            else
+            {
+                button_browse.Enabled = state;
+                button_start.Enabled = state;
+                textBox_rom.Enabled = state;
+                comboBox_port.Enabled = state;
+            }
         }
 
         private void button_browse_Click(object sender, EventArgs e)
@@ -271,7 +285,7 @@ namespace everdrive
         /// Callable from any thread. On a worker it re-invokes itself on the UI thread; consoleDlg
         /// is reused because the signatures match.
         /// </summary>
-        private void updateSpeed(String str)
+        public void updateSpeed(String str)
         {
             if (!app_live) { return; }
             if (textBox_speed.InvokeRequired)
@@ -287,7 +301,7 @@ namespace everdrive
         /// <summary>
         /// Callable from any thread; it re-invokes itself on the UI thread when needed.
         /// </summary>
-        private void addToConsole(String str)
+        public void addToConsole(String str)
         {
             if (!app_live) { return; }
             if (richTextBox_messages.InvokeRequired)
@@ -498,9 +512,10 @@ namespace everdrive
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Cleared first so the worker loop and UI helpers stop. The sleep gives the worker 100
-            // ms before the port is closed under it.
+            // Cleared first so the UI helpers stop, and prepareToClose stops the write loop and
+            // closes the port. The sleep gives the worker 100 ms to leave.
             app_live = false;
+            deviceControl.prepareToClose();
             Thread.Sleep(100);
             serialPort1.Close();
             t = null;
@@ -518,7 +533,7 @@ namespace everdrive
         /// <summary>
         /// percent must stay within 0..100, the bar's default range, or setting Value throws.
         /// </summary>
-        private void progressUpdate(int percent)
+        public void progressUpdate(int percent)
         {
             if (!app_live) { return; }
             if (progressBar1.InvokeRequired)
