@@ -1,0 +1,71 @@
+// Stand-in for the cartridge, for running the program where there is none. It talks over its
+// standard input and output, which socat links to a pseudo-terminal that the program opens as
+// its serial port (see README). Usage: Cartridge.exe FIRMWARE_EDITION FLASH_FILE
+using System;
+using System.IO;
+
+namespace everdrive
+{
+    static class Cartridge
+    {
+        const byte CMD_NEW_CMD = 0xaa;
+        const byte CMD_EXIT_BOOT_LOADER = 0x45;
+        const byte CMD_OK = 10;
+        const byte CMD_ERASE = 11;
+        const byte CMD_PROG_BLOCK = 13;
+        const byte CMD_VERSION = 17;
+        const byte CMD_TEST_DEVICE = 18;
+        const byte CMD_UNKNOWN = 0;
+
+        static int Main(string[] args)
+        {
+            byte firmware_edition = byte.Parse(args[0]);
+            // The flash is kept in a file, so that it can be compared with the ROM written.
+            FileStream flash = new FileStream(args[1], FileMode.Create, FileAccess.Write);
+            Stream input = new BufferedStream(Console.OpenStandardInput());
+            Stream output = Console.OpenStandardOutput();
+            byte[] block = new byte[256];
+            int b;
+
+            while ((b = input.ReadByte()) >= 0)
+            {
+                if (b != CMD_NEW_CMD) continue;
+                int cmd = input.ReadByte();
+                byte reply;
+                switch (cmd)
+                {
+                    case CMD_EXIT_BOOT_LOADER:
+                        // Leaves its boot loader without a word; the program's short wait runs out.
+                        continue;
+                    case CMD_TEST_DEVICE:
+                        reply = CMD_OK;
+                        break;
+                    case CMD_VERSION:
+                        reply = firmware_edition;
+                        break;
+                    case CMD_ERASE:
+                        flash.SetLength(0);
+                        reply = CMD_OK;
+                        break;
+                    case CMD_PROG_BLOCK:
+                        // No address comes over the wire: each block goes to the next address.
+                        for (int got = 0, n; got < block.Length; got += n)
+                        {
+                            n = input.Read(block, got, block.Length - got);
+                            if (n <= 0) return 0;
+                        }
+                        flash.Write(block, 0, block.Length);
+                        flash.Flush();
+                        reply = CMD_OK;
+                        break;
+                    default:
+                        reply = CMD_UNKNOWN;
+                        break;
+                }
+                output.WriteByte(reply);
+                output.Flush();
+            }
+            return 0;
+        }
+    }
+}
