@@ -154,7 +154,7 @@ namespace everdrive
             if (rom.Length < 128 * 1024) throw new RomFormatException("file size to small");
 
 
-            if (crcPoint(rom, 0x7fec))
+            if (crcPoint(rom, 0x7fdc))
             {
                 rom_type_str = "SNES lorom";
                 // The output is twice the input size because only the upper half of each 64 KB
@@ -166,7 +166,7 @@ namespace everdrive
                 }
                 
             }
-            else if (crcPoint(rom, 0x81ec))
+            else if (crcPoint(rom, 0x81dc))
             {
                 rom_type_str = "SNES lorom + 512b header";
                 lo_lo_ex = new byte[(rom.Length - 512) * 2];
