@@ -8,15 +8,6 @@ namespace everdrive
 {
     static class Cartridge
     {
-        const byte CMD_NEW_CMD = 0xaa;
-        const byte CMD_EXIT_BOOT_LOADER = 0x45;
-        const byte CMD_OK = 10;
-        const byte CMD_ERASE = 11;
-        const byte CMD_PROG_BLOCK = 13;
-        const byte CMD_VERSION = 17;
-        const byte CMD_TEST_DEVICE = 18;
-        const byte CMD_UNKNOWN = 0;
-
         static int Main(string[] args)
         {
             byte firmware_edition = byte.Parse(args[0]);
@@ -29,25 +20,25 @@ namespace everdrive
 
             while ((b = input.ReadByte()) >= 0)
             {
-                if (b != CMD_NEW_CMD) continue;
+                if (b != CmdCode.CMD_NEW_CMD) continue;
                 int cmd = input.ReadByte();
                 byte reply;
                 switch (cmd)
                 {
-                    case CMD_EXIT_BOOT_LOADER:
+                    case CmdCode.CMD_EXIT_BOOT_LOADER:
                         // Leaves its boot loader without a word; the program's short wait runs out.
                         continue;
-                    case CMD_TEST_DEVICE:
-                        reply = CMD_OK;
+                    case CmdCode.CMD_TEST_DEVICE:
+                        reply = CmdCode.CMD_OK;
                         break;
-                    case CMD_VERSION:
+                    case CmdCode.CMD_VERSION:
                         reply = firmware_edition;
                         break;
-                    case CMD_ERASE:
+                    case CmdCode.CMD_ERASE:
                         flash.SetLength(0);
-                        reply = CMD_OK;
+                        reply = CmdCode.CMD_OK;
                         break;
-                    case CMD_PROG_BLOCK:
+                    case CmdCode.CMD_PROG_BLOCK:
                         // No address comes over the wire: each block goes to the next address.
                         for (int got = 0, n; got < block.Length; got += n)
                         {
@@ -56,10 +47,11 @@ namespace everdrive
                         }
                         flash.Write(block, 0, block.Length);
                         flash.Flush();
-                        reply = CMD_OK;
+                        reply = CmdCode.CMD_OK;
                         break;
                     default:
-                        reply = CMD_UNKNOWN;
+                        // Any other command gets a reply other than CMD_OK.
+                        reply = 0;
                         break;
                 }
                 output.WriteByte(reply);
