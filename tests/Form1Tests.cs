@@ -56,10 +56,8 @@ namespace everdrive
 
         string WriteRom(int size)
         {
-            byte[] rom = new byte[size];
-            for (int i = 0; i < size; i++) rom[i] = (byte)(i % 127);
             string path = Path.Combine(dir, "rom.bin");
-            File.WriteAllBytes(path, rom);
+            File.WriteAllBytes(path, RomTests.Image(size));
             return path;
         }
 

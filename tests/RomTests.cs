@@ -21,7 +21,7 @@ namespace everdrive
         /// Bytes under 128, so that no pair of words reads as a checksum by chance, in a run that no
         /// 32 KB bank repeats.
         /// </summary>
-        static byte[] Image(int size)
+        internal static byte[] Image(int size)
         {
             byte[] image = new byte[size];
             for (int i = 0; i < size; i++) image[i] = (byte)(i % 127);
