@@ -56,11 +56,17 @@ namespace everdrive
         private void loadFromFile(string filename, string region)
         {
             byte[] rom = null;
-            FileStream rom_file = new FileStream(filename, FileMode.Open);
-            if (rom_file.Length > max_rom_size) throw new RomFormatException("file to big");
-            rom = new byte[rom_file.Length];
-            rom_file.Read(rom, 0, rom.Length);
-            rom_file.Close();
+            FileStream rom_file = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            try
+            {
+                if (rom_file.Length > max_rom_size) throw new RomFormatException("file to big");
+                rom = new byte[rom_file.Length];
+                rom_file.Read(rom, 0, rom.Length);
+            }
+            finally
+            {
+                rom_file.Close();
+            }
             rom_binary = loadRom(rom);
             rom_name = filename;
             rom_file.Close();
@@ -74,42 +80,50 @@ namespace everdrive
             byte[] bBuffer = null;
             ZipInputStream zipStream = new ZipInputStream(fStr);
             ZipEntry theEntry = null;
-            // Only the first ten entries are examined. A read failure ends the scan with
-            // rom_binary still null, so the constructor then loads the file directly.
-            for (int i = 0; i < 10; ++i)
+            try
             {
-                try
+                // Only the first ten entries are examined. A read failure or the end of the archive
+                // ends the scan with rom_binary still null, so the constructor then loads the file
+                // directly.
+                for (int i = 0; i < 10; ++i)
                 {
-                    theEntry = zipStream.GetNextEntry();
-                }
-                catch (Exception)
-                {
+                    try
+                    {
+                        theEntry = zipStream.GetNextEntry();
+                    }
+                    catch (Exception)
+                    {
+                        break;
+                    }
+                    if (theEntry == null) break;
+                    try
+                    {
+                        // The name is matched by substring anywhere in the entry name, not only at the
+                        // end.
+                        if (!theEntry.ToString().Contains(".bin")
+                        && !theEntry.ToString().Contains(".smd")
+                        && !theEntry.ToString().Contains(".gen")
+                        && !theEntry.ToString().Contains(".smc")) continue;
+                        // Oversized entries and entries of unrecognised format are skipped, and the
+                        // next entry is tried.
+                        if (zipStream.Length > max_rom_size) continue;
+                        bBuffer = new byte[zipStream.Length];
+                        zipStream.Read(bBuffer, 0, bBuffer.Length);
+                        rom_binary = loadRom(bBuffer);
+                    }
+                    catch(RomFormatException)
+                    {
+                        continue;
+                    }
+                    rom_name = theEntry.ToString();
                     break;
                 }
-                try
-                {
-                    // The name is matched by substring anywhere in the entry name, not only at the
-                    // end.
-                    if (!theEntry.ToString().Contains(".bin")
-                    && !theEntry.ToString().Contains(".smd")
-                    && !theEntry.ToString().Contains(".gen")
-                    && !theEntry.ToString().Contains(".smc")) continue;
-                    // Oversized entries and entries of unrecognised format are skipped, and the
-                    // next entry is tried.
-                    if (zipStream.Length > max_rom_size) continue;
-                    bBuffer = new byte[zipStream.Length];
-                    zipStream.Read(bBuffer, 0, bBuffer.Length);
-                    rom_binary = loadRom(bBuffer);
-                }
-                catch(RomFormatException)
-                {
-                    continue;
-                }
-                rom_name = theEntry.ToString();
-                break;
             }
-            zipStream.Close();
-            fStr.Close();
+            finally
+            {
+                zipStream.Close();
+                fStr.Close();
+            }
         }
         /// <summary>
         /// SNES detection runs first, and Sega is tried only when no SNES checksum matches. A Sega

@@ -158,6 +158,19 @@ namespace everdrive
         }
 
         [Fact]
+        public void ZipWithoutRomEntryIsLoadedAsAPlainFile()
+        {
+            string path = Path.Combine(dir, "readme.zip");
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(path)))
+            {
+                zip.PutNextEntry(new ZipEntry("readme.txt"));
+            }
+
+            Exception e = Assert.ThrowsAny<Exception>(() => new Rom(path, "default"));
+            Assert.Equal("can not load rom: file size to small", e.Message);
+        }
+
+        [Fact]
         public void FileUnder16KbIsRefused()
         {
             Exception e = Assert.ThrowsAny<Exception>(() => Load(Image(16 * 1024 - 1)));
