@@ -66,19 +66,30 @@ namespace everdrive
                 addToConsole("firmware edition: " + deviceControl.cmd.getFirmwareEdition());
                 // Controls stay disabled until program() re-enables them through Invoke.
                 setInterfaceState(false);
+                rom_file_name = textBox_rom.Text;
+                sega_region = comboBox_region.Text;
                 
                 t = new Thread(new ParameterizedThreadStart(deviceControl.program));
                 t.Start();
             }
             catch(Exception ex)
             {
+                // Closed so that the next start can set the port name; a device that answered
+                // the test but not the firmware query leaves it open.
+                serialPort1.Close();
                 addToConsole("ERROR: "+ex.Message);
             }
         }
 
         public string SelectedPort { get { return comboBox_port.Text; } }
-        public string SelectedFileName { get { return textBox_rom.Text; } }
-        public string segaRegion() { return comboBox_region.Text; }
+        /// <summary>
+        /// Taken from the rom and region boxes when start is pressed, so that the worker reads no
+        /// control.
+        /// </summary>
+        public string SelectedFileName { get { return rom_file_name; } }
+        public string segaRegion() { return sega_region; }
+        private string rom_file_name;
+        private string sega_region;
 
         /// <summary>
         /// Callable from any thread; it re-invokes itself on the UI thread when needed.
@@ -96,6 +107,7 @@ namespace everdrive
                 button_start.Enabled = state;
                 textBox_rom.Enabled = state;
                 comboBox_port.Enabled = state;
+                comboBox_region.Enabled = state;
             }
         }
 
@@ -367,7 +379,7 @@ namespace everdrive
         {
             byte[] file = null;
             byte[] res = null;
-            System.IO.FileStream fs = new System.IO.FileStream(textBox_rom.Text, System.IO.FileMode.Open);
+            System.IO.FileStream fs = new System.IO.FileStream(SelectedFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             file = new byte[fs.Length];
             fs.Read(file, 0, file.Length);
             fs.Close();
@@ -427,7 +439,7 @@ namespace everdrive
                 int rom_type = rom_type_bin;
                 long smd_size = 0;
 
-                System.IO.FileStream fs = new System.IO.FileStream(textBox_rom.Text, System.IO.FileMode.Open);
+                System.IO.FileStream fs = new System.IO.FileStream(SelectedFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                 // 512 + 1048576 bytes gives 64; integer division drops a partial block.
                 smd_size = (fs.Length - 512) / 16 / 1024;//size in 16kb blocks
@@ -490,11 +502,11 @@ namespace everdrive
                 }
                 //"UEJ" region 00
 
-                if (!comboBox_region.SelectedItem.Equals("default"))
+                if (!segaRegion().Equals("default"))
                 {
                     // The chosen letter is written at 0x1f0 and the next three bytes become
                     // spaces; prog_bin must hold at least 0x1f4 bytes.
-                    char[] c = comboBox_region.SelectedItem.ToString().ToCharArray();
+                    char[] c = segaRegion().ToCharArray();
                     prog_bin[0x1f0] = (byte)c[0];
                     prog_bin[0x1f1] = 0x20;
                     prog_bin[0x1f2] = 0x20;

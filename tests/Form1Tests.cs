@@ -95,6 +95,7 @@ namespace everdrive
             string rom = WriteRom(512 * 1024);
 
             Start(rom, "auto");
+            Assert.False(form.comboBox_region.Enabled);
             PumpUntil(() => StartButton.Enabled);
 
             Assert.Equal(File.ReadAllBytes(rom), File.ReadAllBytes(Flash));
