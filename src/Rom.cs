@@ -23,9 +23,9 @@ namespace everdrive
     }
     class Rom
     {
-        public const int PLATFROM_UNKNOWN = -1;
-        public const int PLATFROM_SEGA = 1;
-        public const int PLATFROM_SNES = 2;
+        public const int PLATFORM_UNKNOWN = -1;
+        public const int PLATFORM_SEGA = 1;
+        public const int PLATFORM_SNES = 2;
 
         public byte[] Binary { get { return rom_binary; } }
         private byte[] rom_binary = null;
@@ -34,7 +34,7 @@ namespace everdrive
         public string Name { get { return rom_name; } }
         public int Platform { get { return platform; } }
 
-        private int platform = PLATFROM_UNKNOWN;
+        private int platform = PLATFORM_UNKNOWN;
         private string rom_name = "no name";
         private string rom_region = "default";
         private string rom_type_str = "unknown";
@@ -210,7 +210,7 @@ namespace everdrive
             // SNES image. A lorom above 2 MB exceeds this limit after doubling.
             if (lo_lo_ex.Length > 4 * 1024 * 1024) throw new Exception("rom size to big (lorom max = 2097152b, hirom max = 4194304b)");
 
-            platform = PLATFROM_SNES;
+            platform = PLATFORM_SNES;
             return lo_lo_ex;
         }
 
@@ -294,7 +294,7 @@ namespace everdrive
             }
 
 
-            platform = PLATFROM_SEGA;
+            platform = PLATFORM_SEGA;
             return res;
         }
 
