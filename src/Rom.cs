@@ -150,19 +150,18 @@ namespace everdrive
         private int lo2hiromAddr(int addr)
         {
             int lo2hi_ovl = 0x8000;
-            int rnd = 0;
-            rnd = addr & 0x7fff;  
+            int hi_addr = addr & 0x7fff;
             addr &= ~0x7fff;
-            rnd |= addr << 1;
-            rnd |= lo2hi_ovl;
+            hi_addr |= addr << 1;
+            hi_addr |= lo2hi_ovl;
 
-            return rnd;
+            return hi_addr;
         }
 
         private byte[] loadSnesRom(byte[] rom)
         {
 
-            byte[] lo_lo_ex = null;
+            byte[] res = null;
             
 
             if (rom.Length < 128 * 1024) throw new RomFormatException("file size to small");
@@ -173,33 +172,33 @@ namespace everdrive
                 rom_type_str = "SNES lorom";
                 // The output is twice the input size because only the upper half of each 64 KB
                 // bank is filled, and the lower halves stay zero.
-                lo_lo_ex = new byte[rom.Length * 2];
+                res = new byte[rom.Length * 2];
                 for (int i = 0; i < rom.Length; ++i)
                 {
-                    lo_lo_ex[lo2hiromAddr(i)] = rom[i];
+                    res[lo2hiromAddr(i)] = rom[i];
                 }
                 
             }
             else if (crcPoint(rom, 0x81dc))
             {
                 rom_type_str = "SNES lorom + 512b header";
-                lo_lo_ex = new byte[(rom.Length - 512) * 2];
+                res = new byte[(rom.Length - 512) * 2];
                 for (int i = 0; i < rom.Length - 512; ++i)
                 {
-                    lo_lo_ex[lo2hiromAddr(i)] = rom[i + 512];
+                    res[lo2hiromAddr(i)] = rom[i + 512];
                 }
 
             }
             else if (crcPoint(rom, 0xffdc))
             {
                 rom_type_str = "SNES hirom";
-                lo_lo_ex = rom;
+                res = rom;
             }
             else if (crcPoint(rom, 0x101dc))
             {
                 rom_type_str = "SNES hirom + 512 header";
-                lo_lo_ex = new byte[rom.Length - 512];
-                Array.Copy(rom, 512, lo_lo_ex, 0, lo_lo_ex.Length);
+                res = new byte[rom.Length - 512];
+                Array.Copy(rom, 512, res, 0, res.Length);
             }
             else
             {
@@ -208,10 +207,10 @@ namespace everdrive
 
             // This is a plain exception, so loadRom does not fall back to Sega for an oversized
             // SNES image. A lorom above 2 MB exceeds this limit after doubling.
-            if (lo_lo_ex.Length > 4 * 1024 * 1024) throw new Exception("rom size to big (lorom max = 2097152b, hirom max = 4194304b)");
+            if (res.Length > 4 * 1024 * 1024) throw new Exception("rom size to big (lorom max = 2097152b, hirom max = 4194304b)");
 
             platform = PLATFORM_SNES;
-            return lo_lo_ex;
+            return res;
         }
 
 
@@ -227,7 +226,7 @@ namespace everdrive
             SMD_SIZE = ((rom_src.Length - 512) / 16384);
             int flag_1 = rom_src[0] & 0xff;
             int flag_2 = rom_src[1] & 0xff;
-            int evn_odd = 0;
+            int even = 0;
             int odd = 0;
             byte[] rom_swapped = new byte[16384];
             byte[] block_1 = new byte[16384];
@@ -250,7 +249,7 @@ namespace everdrive
                 res = new byte[SMD_SIZE * 16384];
                 for (int j = 0; j < SMD_SIZE; j++)
                 {
-                    evn_odd = 0;
+                    even = 0;
                     odd = 1;
                     /* For every 2-byte interval, swap data */
 
@@ -268,8 +267,8 @@ namespace everdrive
                         }
                         else
                         {
-                            rom_swapped[evn_odd] = block_1[i];
-                            evn_odd += 2;
+                            rom_swapped[even] = block_1[i];
+                            even += 2;
                         }
                     }
                     Array.Copy(rom_swapped, 0, res, pos, rom_swapped.Length);
@@ -310,7 +309,7 @@ namespace everdrive
             crc_chk |= (ushort)((data[offset++]) & 0xff);
             crc_dat = (ushort)((data[offset++] & 0xff) << 8);
             crc_dat |= (ushort)((data[offset++]) & 0xff);
-            crc_dat ^= ((ushort)0xffff);
+            crc_dat ^= 0xffff;
             if (crc_dat == crc_chk) return true;
             return false;
         }
