@@ -34,7 +34,7 @@ namespace everdrive
         public string connect()
         {
             bool connected = false;
-            string testCode = "";
+            string devName = "";
             if(main_form.SelectedPort.Equals("auto"))
             {
                 main_form.addToConsole("search device...");
@@ -53,7 +53,7 @@ namespace everdrive
                         cmd.exitBootLoader();
                         serialPort1.Close();
                         openPort(arr[i], work_speed);
-                        testCode = cmd.testCmd();
+                        devName = cmd.testCmd();
                         connected = true;
                     }
                     catch (Exception e)
@@ -75,7 +75,7 @@ namespace everdrive
                     cmd.exitBootLoader();
                     serialPort1.Close();
                     openPort(main_form.SelectedPort, work_speed);
-                    testCode = cmd.testCmd();
+                    devName = cmd.testCmd();
                     connected = true;
                 }
                 catch (Exception e)
@@ -87,7 +87,7 @@ namespace everdrive
 
             if (!connected) throw new Exception("device not detected\r\n");
 
-            return testCode;
+            return devName;
         }
 
         /// <summary>
@@ -104,8 +104,8 @@ namespace everdrive
         public void program(object obj)
         {
             long start_time = 0;
-            long time_span = 0;
-            long now = 0;
+            long speed = 0;
+            long elapsed = 0;
             try
             {
                 Rom rom = new Rom(main_form.SelectedFileName, main_form.segaRegion());
@@ -133,14 +133,14 @@ namespace everdrive
                         i += 256;
                         // Ticks are 100 ns, so this gives whole seconds, and zero is raised to 1
                         // to avoid dividing by zero. Example: 1 MB after 4 s shows 256 KB/s.
-                        now = DateTime.Now.Ticks - start_time;
-                        now /= (10000000);
-                        now = (now == 0) ? 1 : now;
-                        time_span = i / now / 1024;
+                        elapsed = DateTime.Now.Ticks - start_time;
+                        elapsed /= (10000000);
+                        elapsed = (elapsed == 0) ? 1 : elapsed;
+                        speed = i / elapsed / 1024;
                         // Speed is refreshed every 16 KB, which is every 64 blocks.
                         if(i % (16 * 1024) == 0)
                         {
-                            main_form.updateSpeed("" + time_span);
+                            main_form.updateSpeed("" + speed);
                         }
                     }
                     catch (RxError)
