@@ -63,7 +63,7 @@ namespace everdrive
         public void progBlock(int block_idx, byte[] res, int offset) 
         {
             connection.ReadTimeout = 10000;
-            connection.write(res, offset, 256);               
+            connection.write(res, offset, MyConnection.RX_TX_BUFF_SIZE);
             connection.txCmd(CmdCode.CMD_PROG_BLOCK);
             connection.rxCmd();
 

@@ -129,12 +129,12 @@ namespace everdrive
                         // This is computed before the block is sent, so it runs from 0 to 99.
                         // Example: 8 MB times 100 is about 839 million, within int range.
                         main_form.progressUpdate(i * 100 / romData.Length);
-                        cmd.progBlock(i / 256, romData, i);
-                        i += 256;
+                        cmd.progBlock(i / MyConnection.RX_TX_BUFF_SIZE, romData, i);
+                        i += MyConnection.RX_TX_BUFF_SIZE;
                         // Ticks are 100 ns, so this gives whole seconds, and zero is raised to 1
                         // to avoid dividing by zero. Example: 1 MB after 4 s shows 256 KB/s.
                         elapsed = DateTime.Now.Ticks - start_time;
-                        elapsed /= (10000000);
+                        elapsed /= TimeSpan.TicksPerSecond;
                         elapsed = (elapsed == 0) ? 1 : elapsed;
                         speed = i / elapsed / 1024;
                         // Speed is refreshed every 16 KB, which is every 64 blocks.

@@ -249,15 +249,15 @@ namespace everdrive
                         //update progress bar
                         progressUpdate(i * 100 / res.Length);
                         //program block
-                        cmd.progBlock(i / 256, res, i);
+                        cmd.progBlock(i / MyConnection.RX_TX_BUFF_SIZE, res, i);
                         // progBlock always copies 256 bytes, so res.Length must be a multiple of
                         // 256 for the last block.
-                        i += 256;
+                        i += MyConnection.RX_TX_BUFF_SIZE;
 
 
                         te_elapsed = DateTime.Now.Ticks - te_start;
                         // Ticks are 100 ns, so dividing by 10 000 000 gives whole seconds.
-                        te_elapsed /= 10000000;
+                        te_elapsed /= TimeSpan.TicksPerSecond;
                         // Clamped to 1 during the first second to avoid dividing by zero.
                         te_elapsed = (te_elapsed == 0) ? 1 : te_elapsed;
 
