@@ -38,21 +38,21 @@ namespace everdrive
             if(main_form.SelectedPort.Equals("auto"))
             {
                 main_form.addToConsole("search device...");
-                string[] arr = SerialPort.GetPortNames();
+                string[] ports = SerialPort.GetPortNames();
                 // Ports are tried from last to first, and a failure closes the port and waits 50
                 // ms before the next one.
-                for(int i = arr.Length-1; i >= 0; --i)
+                for(int i = ports.Length-1; i >= 0; --i)
                 {
                     try
                     {
-                        Console.WriteLine("search on port " + arr[i] + " total: " + arr.Length);
+                        Console.WriteLine("search on port " + ports[i] + " total: " + ports.Length);
                         // The port is opened at the bootloader rate to send the exit command, then
                         // reopened at the working rate for the test command. The first port that
                         // answers wins.
-                        openPort(arr[i], bootloader_speed);
+                        openPort(ports[i], bootloader_speed);
                         cmd.exitBootLoader();
                         serialPort1.Close();
-                        openPort(arr[i], work_speed);
+                        openPort(ports[i], work_speed);
                         devName = cmd.testCmd();
                         connected = true;
                     }
